@@ -80,6 +80,7 @@ public class Layer
 
             layerInputs = new ComputeBuffer(InputValues.Length, sizeof(double));
             layerWeights = new ComputeBuffer(oneEpoch[i].Count, sizeof(double));
+            NeuronOutputs = new ComputeBuffer(1, sizeof(float));
 
 
             layerInputs.SetData(InputValues);

@@ -1,0 +1,5 @@
+public enum Activation
+{
+    Relu,
+    Sigmoid
+}

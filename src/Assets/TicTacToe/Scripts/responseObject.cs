@@ -1,0 +1,5 @@
+// The chat server's answer.
+public class responseObject
+{
+    public string response;
+}
