@@ -22,7 +22,7 @@ public class AIChatBotMgr : MonoBehaviour
     [SerializeField] private string knowledgeBase;
     [SerializeField] private string MessagePostfix;
     private HttpClient httpClient;
-    private readonly string apiUrl = "http://10.1.45.64/chat/";
+    [SerializeField] private string apiUrl = "http://10.1.45.64/chat/";
     [SerializeField] private VideoClip floatingClipVideo;
     [SerializeField] private VideoClip speakingClipVideo;
     [SerializeField] private VideoPlayer _vp;

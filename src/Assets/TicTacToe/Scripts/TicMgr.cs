@@ -21,6 +21,7 @@ public class TicMgr : MonoBehaviour
 
     [SerializeField] private TicUI ticUI;
     [SerializeField] private AIChatBotMgr chatBotMgr;
+    [SerializeField] private string moveServerUrl = "http://203.0.113.10:80/tictactoe/getNextMove";
 
     void Start()
     {
@@ -142,11 +143,11 @@ public class TicMgr : MonoBehaviour
         
         if (movesLeft == 9)
         {
-            StartCoroutine(getRequest("http://203.0.113.10:80/tictactoe/getNextMove?board=" + sendString +"&firstmove=True"));
+            StartCoroutine(getRequest(moveServerUrl + "?board=" + sendString +"&firstmove=True"));
         }
         else
         {
-            StartCoroutine(getRequest("http://203.0.113.10:80/tictactoe/getNextMove?board=" + sendString +"&firstmove=False"));
+            StartCoroutine(getRequest(moveServerUrl + "?board=" + sendString +"&firstmove=False"));
         }
     }
         
