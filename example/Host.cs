@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -87,17 +88,21 @@ public partial class Host
         roots.Clear();
         commands.Clear();
         if (scene == "TicTacToe") BuildTicTacToe();
+        else if (scene == "T5_Scene") BuildT5Scene();
     }
 
-    // What a person would see: each shown text, the buttons that can be clicked, sliders and videos.
+    // What a person would see: each shown text, the buttons that can be clicked, sliders and videos, and in T5_Scene
+    // how many nodes, lines, graph points and surfaces are drawn.
     public string Show()
     {
         var text = new StringBuilder();
-        foreach (var root in roots) Show(root.transform, text);
+        var drawn = new Dictionary<string, int> { ["nodes"] = 0, ["lines"] = 0, ["graph points"] = 0, ["surfaces"] = 0 };
+        foreach (var root in roots) Show(root.transform, text, drawn);
+        if (Scene == "T5_Scene") text.AppendLine(string.Join(", ", drawn.Select(d => $"{d.Key}: {d.Value}")));
         return text.ToString();
     }
 
-    static void Show(Transform t, StringBuilder text)
+    static void Show(Transform t, StringBuilder text, Dictionary<string, int> drawn)
     {
         var g = t.gameObject;
         if (!g.activeInHierarchy) return;
@@ -105,7 +110,19 @@ public partial class Host
         if (g.GetComponent<Slider>() is Slider slider) text.AppendLine($"{g.name} slider: {slider.value}{(slider.interactable ? "" : " (locked)")}");
         else if (g.GetComponent<Button>() is Button button && button.interactable) text.AppendLine($"[{g.name}]");
         if (g.GetComponent<VideoPlayer>() is VideoPlayer video) text.AppendLine($"{g.name}: {(video.isPlaying ? "playing " + (video.url ?? video.clip?.name) : "stopped")}");
-        foreach (Transform child in t) Show(child, text);
+        if (g.name.StartsWith("Node")) drawn["nodes"]++;
+        if (g.GetComponent<LineRenderer>() != null) drawn["lines"]++;
+        if (t.parent?.gameObject.name == "GraphBox") drawn["graph points"]++;
+        if (g.GetComponent<MeshFilter>()?.mesh != null) drawn["surfaces"]++;
+        foreach (Transform child in t) Show(child, text, drawn);
+    }
+
+    // The first component of the type in the scene (under t, when given).
+    public T Find<T>(Transform t = null) where T : Component
+    {
+        foreach (Transform child in t == null ? roots.Select(r => r.transform) : t.Cast<Transform>())
+            if ((child.GetComponent<T>() ?? Find<T>(child)) is T found) return found;
+        return null;
     }
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -9,7 +9,7 @@ using Xunit;
 // A scene built by the example's host, driven through its commands, against the server stand-in in this process.
 public abstract class SceneTest
 {
-    static readonly string server = StartServer();
+    protected static readonly string server = StartServer();
     protected readonly Host host;
 
     protected SceneTest(string scene) => host = new Host(server, scene, new StringWriter());

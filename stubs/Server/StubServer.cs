@@ -1,6 +1,10 @@
 // Stand-in for the servers that the scenes talk to, on this machine only: the AI move server and the chat server of
-// TicTacToe. Every answer is computed from the request.
+// TicTacToe, and the training server of T5_Scene. Every answer is computed from the request.
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -14,6 +18,7 @@ using System.Threading.Tasks;
 public static class StubServer
 {
     static readonly (int, string) NotFound = (404, Error("not found"));
+    static readonly ConcurrentDictionary<string, object[]> runs = new ConcurrentDictionary<string, object[]>();
 
     public static void Main(string[] args)
     {
@@ -63,6 +68,13 @@ public static class StubServer
                 return square == 0 ? (400, Error("the board is full")) : (200, $"{{\"move\": {square}}}\n");
             case ["chat"]:
                 return Chat(new StreamReader(request.InputStream).ReadToEnd());
+            case ["train"]:
+                return (200, JsonSerializer.Serialize(new { uuid = Train(query) }));
+            case ["train", var run, "stop"]:
+                return runs.TryRemove(run, out _) ? (200, "{}") : NotFound;
+            case ["train", var run, var epoch]:
+                return runs.TryGetValue(run, out var epochs) && int.TryParse(epoch, out var n) && n >= 1 && n <= epochs.Length
+                    ? (200, JsonSerializer.Serialize(epochs[n - 1])) : NotFound;
         }
         return NotFound;
     }
@@ -80,6 +92,64 @@ public static class StubServer
         }
         var reply = $"X holds {Held("1")} and O holds {Held("-1")}; {board.Count(s => s == "0")} are free.";
         return (200, JsonSerializer.Serialize(new { response = reply }));
+    }
+
+    // Not a network trainer: gradient descent on the 64 weights of the last layer (16 -> 4) alone, with the request's
+    // learning rate, epochs, batch size and dropout, against the mean squared error to the outputs of a seeded target
+    // layer on seeded inputs. The first two weights start at weight1 and weight2; they are the considered weights, and
+    // each epoch's loss surface spans each of them +- surfaceRange in resolution x resolution vertices (x, loss, z).
+    static string Train(NameValueCollection query)
+    {
+        double Get(string name) => double.Parse(query[name], CultureInfo.InvariantCulture);
+        int epochs = (int)Get("epochs"), batchSize = Math.Max(1, (int)Get("batchSize")), resolution = (int)Get("resolution");
+        double learningRate = Get("learningRate"), dropout = Get("dropoutProbability"), range = Get("surfaceRange");
+        var random = new Random(5);
+        double[] Numbers(int count, double scale) => Enumerable.Range(0, count).Select(_ => (random.NextDouble() * 2 - 1) * scale).ToArray();
+        double[] target = Numbers(64, 0.5), weights = Numbers(64, 0.5);
+        double[][] inputs = Enumerable.Range(0, 64).Select(_ => Numbers(16, 1)).ToArray();
+        weights[0] = Get("weight1");
+        weights[1] = Get("weight2");
+
+        double OutputError(double[] w, double[] x, int output) => Enumerable.Range(0, 16).Sum(k => (w[output * 16 + k] - target[output * 16 + k]) * x[k]);
+        double Loss(double[] w) => inputs.Average(x => Enumerable.Range(0, 4).Average(j => Math.Pow(OutputError(w, x, j), 2)));
+
+        var data = new object[epochs];
+        for (int epoch = 0; epoch < epochs; epoch++)
+        {
+            foreach (var batch in inputs.OrderBy(_ => random.Next()).Chunk(batchSize))
+            {
+                var gradient = new double[64];
+                foreach (var input in batch)
+                {
+                    var x = input.Select(v => random.NextDouble() < dropout ? 0 : v / (1 - dropout)).ToArray();
+                    for (int j = 0; j < 4; j++)
+                    {
+                        var error = OutputError(weights, x, j);
+                        for (int k = 0; k < 16; k++) gradient[j * 16 + k] += 2 * error * x[k] / (4 * batch.Length);
+                    }
+                }
+                for (int i = 0; i < 64; i++) weights[i] -= learningRate * gradient[i];
+            }
+            var vertices = new List<double[]>();
+            for (int a = 0; a < resolution; a++)
+                for (int b = 0; b < resolution; b++)
+                {
+                    var w = (double[])weights.Clone();
+                    w[0] += range * (2.0 * a / Math.Max(1, resolution - 1) - 1);
+                    w[1] += range * (2.0 * b / Math.Max(1, resolution - 1) - 1);
+                    vertices.Add(new[] { w[0], Loss(w), w[1] });
+                }
+            data[epoch] = new
+            {
+                trainingLoss = Loss(weights),
+                weights = (double[])weights.Clone(),
+                consideredWeights = new[] { weights[0], weights[1] },
+                lossVertices = vertices,
+            };
+        }
+        var uuid = Guid.NewGuid().ToString();
+        runs[uuid] = data;
+        return uuid;
     }
 
     static string Error(string message) => JsonSerializer.Serialize(new { error = new { message } });
