@@ -178,21 +178,19 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal Task task;
         public bool isDone => task.IsCompleted;
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal IEnumerator routine;
         internal MonoBehaviour owner;
@@ -246,7 +244,7 @@ namespace UnityEngine
                 behaviours.RemoveAll(b => !b);
                 foreach (var b in behaviours.ToList().Where(b => !b.awoken && b.gameObject.activeInHierarchy)) { b.awoken = true; Call(b, "Awake"); }
                 foreach (var b in behaviours.ToList().Where(b => !b.started && b.gameObject.activeInHierarchy)) { b.started = true; Call(b, "Start"); }
-                foreach (var b in behaviours.ToList().Where(b => b.started && b && b.gameObject.activeInHierarchy)) Call(b, "Update");
+                foreach (var b in behaviours.ToList().Where(b => b.started && b.gameObject.activeInHierarchy)) Call(b, "Update");
                 for (int i = 0; i < coroutines.Count; i++)
                 {
                     var c = coroutines[i];
