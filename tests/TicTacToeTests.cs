@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -12,6 +13,7 @@ public class TicTacToeTests : SceneTest
         Do("ai");
         WaitFor("Square 1: X");
         Do("box 5");
+        Assert.DoesNotContain("Square 9", Do("box 9")); // not the person's turn while the AI's move is on its way
         WaitFor("Square 2: X");
         Do("box 9");
         var screen = WaitFor("Status: AI WON");
@@ -94,12 +96,18 @@ public class TicTacToeTests : SceneTest
         Assert.Contains($"Batch video: playing {video}0.mp4", screen);
         Assert.DoesNotContain("[Previous batch]", screen);
 
-        for (int i = 0; i < 7; i++) screen = Do("next");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = "," } };
+        try { screen = Do("next"); } finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Contains($"Batch video: playing {video}0.5.mp4", screen);
+
+        for (int i = 0; i < 6; i++) screen = Do("next");
         Assert.Contains("Batch: BATCH 3.5", screen);
         Assert.Contains($"Batch video: playing {video}3.5.mp4", screen);
         Assert.DoesNotContain("[Next batch]", screen);
 
-        for (int i = 0; i < 7; i++) screen = Do("prev");
+        Assert.Contains("[Next batch]", Do("prev"));
+        for (int i = 0; i < 6; i++) screen = Do("prev");
         Assert.Contains("Batch: BATCH 0\n", screen);
         Assert.Contains($"Batch video: playing {video}0.mp4", screen);
         Assert.DoesNotContain("[Previous batch]", screen);

@@ -58,6 +58,7 @@ public class TicMgr : MonoBehaviour
 
     public void onMoveClick(TicBox tb)
     {
+        if (currentPlayer != -1) return;
         movesLeft--;
         if (currentPlayer == -1)
         {

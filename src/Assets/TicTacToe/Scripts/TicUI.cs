@@ -82,7 +82,7 @@ public class TicUI : MonoBehaviour
       {
          prevBtn.gameObject.SetActive(true);
       }
-      else if (batchNo <= 3)
+      if (batchNo >= 0 && batchNo <= 3)
       {
          nextBtn.gameObject.SetActive(true);
       }
@@ -223,8 +223,8 @@ public class TicUI : MonoBehaviour
 
    private void playVid(float batch)
    {
-      Debug.Log("TTT_b"+batch+".mp4");
-      vp1.PlayVideo("TTT_b"+batch+".mp4");
+      Debug.Log("TTT_b"+batch.ToString(System.Globalization.CultureInfo.InvariantCulture)+".mp4");
+      vp1.PlayVideo("TTT_b"+batch.ToString(System.Globalization.CultureInfo.InvariantCulture)+".mp4");
    }
 
    public void GoBackToTraining()
