@@ -51,12 +51,12 @@ public class Layer
             List<double> w = new List<double>();
             for (int j = 0; j < PLNeurons - 1; j++)
             {
-                w.Add((double)UnityEngine.Random.Range(NN_Script.MinWeight, NN_Script.MaxWeight));
+                w.Add(UnityEngine.Random.Range(NN_Script.MinWeight, NN_Script.MaxWeight));
             }
             float b = UnityEngine.Random.Range(NN_Script.MinBias, NN_Script.MaxBias);
 
             NeuronsWeights[0].Add(w);
-            NeuronsBiases[0].Add((double)b);
+            NeuronsBiases[0].Add(b);
 
         }
 
