@@ -47,9 +47,8 @@ public class Layer
     {
         for (int i = 0; i < NoOfNeurons; i++)
         {
-            var PLNeurons = previousLayersNeurons + 1;
             List<double> w = new List<double>();
-            for (int j = 0; j < PLNeurons - 1; j++)
+            for (int j = 0; j < previousLayersNeurons; j++)
             {
                 w.Add(UnityEngine.Random.Range(NN_Script.MinWeight, NN_Script.MaxWeight));
             }
