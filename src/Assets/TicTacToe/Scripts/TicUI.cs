@@ -223,8 +223,9 @@ public class TicUI : MonoBehaviour
 
    private void playVid(float batch)
    {
-      Debug.Log("TTT_b"+batch.ToString(System.Globalization.CultureInfo.InvariantCulture)+".mp4");
-      vp1.PlayVideo("TTT_b"+batch.ToString(System.Globalization.CultureInfo.InvariantCulture)+".mp4");
+      string videoName = "TTT_b"+batch.ToString(System.Globalization.CultureInfo.InvariantCulture)+".mp4";
+      Debug.Log(videoName);
+      vp1.PlayVideo(videoName);
    }
 
    public void GoBackToTraining()
